@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Discord;
 using Discord.Commands;
+using Discord.Net.Rest;
 using Discord.WebSocket;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -20,7 +21,10 @@ namespace TutorialBot
 
         public async Task RunBotAsync()
         {
-            _client = new DiscordSocketClient();
+            var config = new DiscordSocketConfig { GatewayIntents = GatewayIntents.AllUnprivileged | GatewayIntents.MessageContent };
+            string apiUrl = Environment.GetEnvironmentVariable("DISCORD_API_URL");
+            if (apiUrl != null) config.RestClientProvider = _ => DefaultRestClientProvider.Instance(apiUrl);
+            _client = new DiscordSocketClient(config);
             _commands = new CommandService();
 
             _services = new ServiceCollection()
@@ -29,7 +33,7 @@ namespace TutorialBot
                 .BuildServiceProvider();
 
 
-            string token = "YOUR_BOT_TOKEN";
+            string token = Environment.GetEnvironmentVariable("DISCORD_TOKEN") ?? "YOUR_BOT_TOKEN";
 
             _client.Log += _client_Log;
 
