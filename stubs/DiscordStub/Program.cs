@@ -9,7 +9,7 @@ builder.Logging.ClearProviders();
 var app = builder.Build();
 app.UseWebSockets();
 
-var guild = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "guild.json")))!;
+var guild = JsonNode.Parse(File.ReadAllText(builder.Configuration["guild"] ?? Path.Combine(AppContext.BaseDirectory, "guild.json")))!;
 var members = guild["members"]!.AsArray();
 var channels = guild["channels"]!.AsArray();
 var botUser = members.First(m => (bool?)m!["user"]!["bot"] == true)!["user"]!;

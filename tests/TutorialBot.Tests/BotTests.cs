@@ -5,18 +5,21 @@ using Xunit;
 namespace TutorialBot.Tests
 {
     // Starts the Discord stand-in and the bot against it, and talks to the bot through the stand-in.
-    public sealed class BotFixture : IDisposable
+    public class BotFixture : IDisposable
     {
         readonly BlockingCollection<string> _posted = new BlockingCollection<string>();
+        public readonly BlockingCollection<string> Logged = new BlockingCollection<string>();
         readonly Process _stub;
         readonly Process _bot;
 
-        public BotFixture()
+        public BotFixture() : this("") { }
+
+        protected BotFixture(string stubArguments)
         {
-            _stub = Start("DiscordStub.dll --urls http://127.0.0.1:0", line => _posted.Add(line));
+            _stub = Start("DiscordStub.dll --urls http://127.0.0.1:0" + stubArguments, line => _posted.Add(line));
             var url = Next().Split(' ').Last();
             var ready = new ManualResetEventSlim();
-            _bot = Start("TutorialBot.dll", line => { if (line.EndsWith("Ready")) ready.Set(); }, url + "/");
+            _bot = Start("TutorialBot.dll", line => { if (ready.IsSet) Logged.Add(line); else if (line.EndsWith("Ready")) ready.Set(); }, url + "/");
             Assert.True(ready.Wait(TimeSpan.FromSeconds(60)), "the bot did not get ready");
         }
 
@@ -49,13 +52,44 @@ namespace TutorialBot.Tests
         }
     }
 
+    public sealed class NoBanLogFixture : BotFixture
+    {
+        public NoBanLogFixture() : base(" --guild " + GuildWithoutBanLog()) { }
+
+        static string GuildWithoutBanLog()
+        {
+            var path = Path.Combine(AppContext.BaseDirectory, "guild-without-ban-log.json");
+            File.WriteAllText(path, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "guild.json")).Replace("642698444431032330", "11"));
+            return path;
+        }
+    }
+
+    public class BanWithoutLogChannelTests : IClassFixture<NoBanLogFixture>
+    {
+        readonly NoBanLogFixture _discord;
+
+        public BanWithoutLogChannelTests(NoBanLogFixture discord) => _discord = discord;
+
+        [Fact]
+        public void BanInAServerWithoutTheLogChannelSucceeds()
+        {
+            Assert.Equal(new[]
+            {
+                "banned bob, reason: spam",
+                BotTests.General(":white_check_mark: <@103> was banned\\n**Reason** spam User Ban Log")
+            }, _discord.Say("mod: ban bob spam", 2));
+            Assert.Equal(new[] { BotTests.General("Kámen") }, _discord.Say("alice: rock", 1));
+            Assert.Equal("> rock", _discord.Logged.Take());
+        }
+    }
+
     public class BotTests : IClassFixture<BotFixture>
     {
         readonly BotFixture _discord;
 
         public BotTests(BotFixture discord) => _discord = discord;
 
-        static string General(string text) => "#general TutorialBot: " + text;
+        internal static string General(string text) => "#general TutorialBot: " + text;
 
         [Theory]
         [InlineData("help", "Potřebuješ pomoct? Tak si dej kámen.")]

@@ -166,7 +166,7 @@ namespace TutorialBot.Modules
                 footer.WithText("User Ban Log").WithIconUrl("https://i.imgur.com/6Bi17B3.png");
             });
             Embed embedLog = EmbedBuilderLog.Build();
-            await logChannel.SendMessageAsync(null, false, embedLog);
+            if (logChannel != null) await logChannel.SendMessageAsync(null, false, embedLog);
         }
     }
 }
