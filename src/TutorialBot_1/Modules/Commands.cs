@@ -56,7 +56,7 @@ namespace TutorialBot.Modules
           Console.WriteLine("> Kámen");
         }
         [Command("help")]
-        public async Task Ping()
+        public async Task Help()
         {
           await ReplyAsync("Potřebuješ pomoct? Tak si dej kámen.");
           Console.WriteLine("> help");
