@@ -103,7 +103,7 @@ namespace TutorialBot.Modules
           Console.WriteLine("> test");
         }
         [Command("-k commands")]
-        public async Task ćommands()
+        public async Task commands()
         {
           await ReplyAsync("[Command(spam Kámen)]");
           await ReplyAsync("[Command(asd)]");
