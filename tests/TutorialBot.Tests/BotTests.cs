@@ -79,7 +79,7 @@ namespace TutorialBot.Tests
                 BotTests.General(":white_check_mark: <@103> was banned\\n**Reason** spam User Ban Log")
             }, _discord.Say("mod: ban bob spam", 2));
             Assert.Equal(new[] { BotTests.General("Kámen") }, _discord.Say("alice: rock", 1));
-            Assert.Equal("> rock", _discord.Logged.Take());
+            Assert.Equal("> rock", _discord.Logged.TryTake(out var logged, TimeSpan.FromSeconds(10)) ? logged : null);
         }
     }
 
